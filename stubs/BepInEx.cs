@@ -9,11 +9,12 @@ using UnityEngine;
 namespace BepInEx
 {
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BepInPlugin(string GUID, string Name, string Version) : Attribute
+    public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; } = GUID;
-        public string Name { get; } = Name;
-        public string Version { get; } = Version;
+        public BepInPlugin(string GUID, string Name, string Version) => (this.GUID, this.Name) = (GUID, Name);
+
+        public string GUID { get; }
+        public string Name { get; }
     }
 
     public static class Paths
