@@ -165,7 +165,7 @@ namespace Sons.Inventory
 
         internal void Stock(int itemId, int amount, int maximum) => _items[itemId] = (amount, maximum);
 
-        internal void Remove(int itemId, int amount) => _items[itemId] = (AmountOf(itemId, false, false) - amount, _items[itemId].Maximum);
+        internal void Remove(int itemId, int amount) => Stock(itemId, _items[itemId].Amount - amount, _items[itemId].Maximum);
 
         // The flags are the game's; the stand-in has one store, so they change nothing.
         public int AmountOf(int itemId, bool includeEquipped, bool includeStorage) => _items.GetValueOrDefault(itemId).Amount;
@@ -177,7 +177,7 @@ namespace Sons.Inventory
         {
             if (!HasRoomFor(itemId, amount))
                 return false;
-            _items[itemId] = (_items[itemId].Amount + amount, _items[itemId].Maximum);
+            Stock(itemId, _items[itemId].Amount + amount, _items[itemId].Maximum);
             return true;
         }
 
