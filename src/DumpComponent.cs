@@ -91,7 +91,7 @@ namespace RopeMod
             }
 
             // With no database, ropeId stays null and the summary can only be UNKNOWN.
-            int? ropeId = hasDb ? ItemDatabase.RopeId : (int?)null;
+            int? ropeId = hasDb ? ItemDatabase.RopeId : null;
             bool ropeFoundInRecipe = false;
             // Set whenever a recipe or result could not be read, so a missing rope is not reported
             // as a definite NO.
@@ -139,7 +139,7 @@ namespace RopeMod
                     ? "NO"
                     : "UNKNOWN (some result data unavailable)";
             string ropeOutput = "Recipe outputs rope (ID " +
-                                (ropeId.HasValue ? ropeId.GetValueOrDefault().ToString() : "unavailable") +
+                                (ropeId.HasValue ? ropeId.Value.ToString() : "unavailable") +
                                 "): " + ropeSummary;
             body.AppendLine().AppendLine($"items={itemCount}  recipes={recipeCount}");
 
