@@ -71,7 +71,7 @@ internal static class RopeCraftPatch
         {
             // Falls back to the rope ID when no resulting item is passed.
             int ropeId = resultingItem?.Id ?? ItemDatabase.RopeId;
-            var inventory = global::TheForest.Utils.LocalPlayer.Inventory;
+            var inventory = TheForest.Utils.LocalPlayer.Inventory;
             if (inventory == null)
             {
                 Log.LogWarning("[RopeRecipe] craft: no local player inventory; rope not given");
